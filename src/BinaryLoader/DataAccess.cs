@@ -40,7 +40,7 @@ namespace BinaryLoader
             // Source=…;Initial Catalog=…;".
             if (!string.IsNullOrEmpty(this.daUserName))
             {
-                ConnectionString = "Persist Security Info=false;User ID=" + daUserName + ";pwd=" + daPassword + ";Max Pool Size=10;Connection Reset=False;MultipleActiveResultSets=True;Connect Timeout=30;Application Name=TALLETO";
+                ConnectionString = "Persist Security Info=false;User ID=" + daUserName + ";pwd=" + daPassword + ";Max Pool Size=10;MultipleActiveResultSets=True;Connect Timeout=30;Application Name=TALLETO";
                 ConnectionString = "Initial Catalog=" + daCatalog + ";" + ConnectionString;
                 ConnectionString = "Data Source=" + daServer + ";" + ConnectionString;
             }

@@ -113,9 +113,9 @@ namespace BinaryLoader
                     SQLStrCreateTable += "DateLoaded datetime not null)";
                     db.ExecuteNonQuery(SQLStrCreateTable, Params.TimeOut);
                 }
-                else if (Params.Mode == Modes.Overwrite)
+                else if (Params.Mode == Modes.Snapshot)
                 {
-                    // Overwrite empties the table and restarts at LoadID 0; every other mode
+                    // Snapshot empties the table and restarts at LoadID 0; every other mode
                     // appends with the next LoadID.
                     db.ExecuteNonQuery("truncate table " + Params.Table, Params.TimeOut);
                     loadID = 0;
