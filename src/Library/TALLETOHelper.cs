@@ -369,10 +369,9 @@ namespace Library
         public static DateTime UTCToLocal(DateTime UTCDateTime)
         {
 
-            // The offset is taken for the current moment, not for the given date, so a date on the
-            // other side of a daylight saving change is off by the DST difference. For example,
-            // with a +2h summer offset, a winter date also gets +2h.
-            double UTCDif = TimeZoneInfo.Local.GetUtcOffset(System.DateTime.UtcNow).TotalHours;
+            // The offset is the one in force at the given date, so a winter date gets the winter
+            // offset even in summer.
+            double UTCDif = TimeZoneInfo.Local.GetUtcOffset(System.DateTime.SpecifyKind(UTCDateTime, DateTimeKind.Utc)).TotalHours;
             return UTCDateTime.AddHours(UTCDif);
         }
 

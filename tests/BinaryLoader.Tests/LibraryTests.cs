@@ -79,6 +79,21 @@ namespace BinaryLoader.Tests
             Assert.Equal("20260304", new DateTime(2026, 3, 4).ToYYYYMMDD());
             Assert.Equal("20260304050607089", ((DateTime?)new DateTime(2026, 3, 4, 5, 6, 7, 89)).ToYYYYMMDDHHMMSSMM());
 
+            // Each date gets the offset of its own season, whatever the season now.
+            string Zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Madrid");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal(new DateTime(2026, 1, 15, 13, 0, 0), TALLETOHelper.UTCToLocal(new DateTime(2026, 1, 15, 12, 0, 0)));
+                Assert.Equal(new DateTime(2026, 7, 15, 14, 0, 0), TALLETOHelper.UTCToLocal(new DateTime(2026, 7, 15, 12, 0, 0)));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", Zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+
             Assert.Null(TALLETOHelper.TextToIntNullNoCeroes("0"));
             Assert.Null(TALLETOHelper.TextToIntNullNoCeroes("abc"));
             Assert.Null(TALLETOHelper.TextToIntNullNoCeroes(""));
