@@ -512,9 +512,10 @@ namespace Library
 
             try
             {
-                // Reading the ACL only shows that the ACL can be read. The result is used as a
-                // best-effort hint before the log file is opened.
-                Directory.GetAccessControl(FolderPath);
+                // A file created and removed at once shows that the folder can be written to.
+                using (File.Create(Path.Combine(FolderPath, Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose))
+                {
+                }
                 return true;
             }
             catch (UnauthorizedAccessException)

@@ -133,7 +133,11 @@ namespace BinaryLoader.Tests
         {
             string Folder = Loader.NewFolder();
             string[] Args = { "Server127.0.0.1,1", "DatabaseNameDocs", "TimeOut30", "TableFiles", "ModeA", "Directory" + Folder, "SubDirsN", "Filter*.*", "PostActionN", "LogFile" + Folder + ".log" };
+            string ExceptionLog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TALLETOExceptionLog.txt");
+            File.Delete(ExceptionLog);
             Assert.Contains("Server cannot be empty", Loader.Run(Args.Skip(1)));
+            // The program's folder can be written to, so the message is kept there too.
+            Assert.Contains("Server cannot be empty", File.ReadAllText(ExceptionLog));
             Assert.Contains("'BinaryLoader.Modes' of type 'ValueSaved' and value 'X' is not recognized", Loader.Run(Args.Concat(new[] { "ModeX" })));
             Assert.Contains("MoveDir cannot be empty", Loader.Run(Args.Concat(new[] { "PostActionM" })));
             Assert.False(File.Exists(Folder + ".log"));
