@@ -34,62 +34,62 @@ namespace BinaryLoader
             {
                 if (arg.StartsWith("Server"))
                 {
-                    this.Server = arg.Replace("Server", "");
+                    this.Server = arg.Substring("Server".Length);
                 }
                 else if (arg.StartsWith("DatabaseName"))
                 {
-                    this.DatabaseName = arg.Replace("DatabaseName", "");
+                    this.DatabaseName = arg.Substring("DatabaseName".Length);
                 }
                 else if (arg.StartsWith("UserName"))
                 {
-                    this.UserName = arg.Replace("UserName", "");
+                    this.UserName = arg.Substring("UserName".Length);
                 }
                 else if (arg.StartsWith("Password"))
                 {
-                    this.Password = arg.Replace("Password", "");
+                    this.Password = arg.Substring("Password".Length);
                 }
                 else if (arg.StartsWith("TimeOut"))
                 {
                     // A non-numeric value makes int.Parse throw here, before any of the checks
                     // below run.
-                    this.TimeOut = int.Parse(arg.Replace("TimeOut", ""));
+                    this.TimeOut = int.Parse(arg.Substring("TimeOut".Length));
                 }
                 else if (arg.StartsWith("Table"))
                 {
-                    this.Table = arg.Replace("Table", "");
+                    this.Table = arg.Substring("Table".Length);
                 }
                 else if (arg.StartsWith("Mode"))
                 {
                     // Mode and PostAction are matched against each member's SavedValue text, or
                     // its name when it has none. An unmatched value throws
                     // InvalidEnumArgumentException.
-                    this.Mode = Enum<Modes>.ParseByValueSaved(arg.Replace("Mode", ""));
+                    this.Mode = Enum<Modes>.ParseByValueSaved(arg.Substring("Mode".Length));
                 }
                 else if (arg.StartsWith("Directory"))
                 {
-                    this.DirectoryRead = arg.Replace("Directory", "");
+                    this.DirectoryRead = arg.Substring("Directory".Length);
                 }
                 else if (arg.StartsWith("SubDirs"))
                 {
                     // Only an exact "Y" turns subfolder search on; any other value, including "y",
                     // leaves it off.
-                    this.SubDirs = arg.Replace("SubDirs", "") == "Y";
+                    this.SubDirs = arg.Substring("SubDirs".Length) == "Y";
                 }
                 else if (arg.StartsWith("Filter"))
                 {
-                    this.Filter = arg.Replace("Filter", "");
+                    this.Filter = arg.Substring("Filter".Length);
                 }
                 else if (arg.StartsWith("PostAction"))
                 {
-                    this.PostAction = Enum<PostActions>.ParseByValueSaved(arg.Replace("PostAction", ""));
+                    this.PostAction = Enum<PostActions>.ParseByValueSaved(arg.Substring("PostAction".Length));
                 }
                 else if (arg.StartsWith("MoveDir"))
                 {
-                    this.MoveDir = arg.Replace("MoveDir", "");
+                    this.MoveDir = arg.Substring("MoveDir".Length);
                 }
                 else if(arg.StartsWith("LogFile"))
                 {
-                    this.LogFile = arg.Replace("LogFile", "");
+                    this.LogFile = arg.Substring("LogFile".Length);
                 }
             }
 

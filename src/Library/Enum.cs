@@ -211,7 +211,7 @@ namespace Library
             string str2 = CallerMethod.Module.Name + "." + CallerMethod.ReflectedType.Name + "." + CallerMethod.Name;
             Type type1 = typeof(T);
             return new InvalidEnumArgumentException(
-                "The enum '" + type1.FullName + "' of type '" + EnumVariableName + "' and value '" + EnumValue.ToString() + "' is not recognized at '" + str2 + "'.");
+                "The enum '" + type1.FullName + "' of type '" + EnumVariableName + "' and value '" + EnumValue + "' is not recognized at '" + str2 + "'.");
         }
     }
 
