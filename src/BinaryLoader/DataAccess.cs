@@ -71,10 +71,10 @@ namespace BinaryLoader
                     Message = "Success.";
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
                 ConnectionOK = false;
-                Message = "Connection failed - Message: " + Environment.NewLine + Environment.NewLine + ex1.Message;
+                Message = "Connection failed - Message: " + Environment.NewLine + Environment.NewLine + ex.Message;
             }
             finally
             {

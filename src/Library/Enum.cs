@@ -208,10 +208,9 @@ namespace Library
         /// </summary>
         public static InvalidEnumArgumentException GetInvalidEnumArgumentException(object EnumValue, string EnumVariableName, MethodBase CallerMethod)
         {
-            string str2 = CallerMethod.Module.Name + "." + CallerMethod.ReflectedType.Name + "." + CallerMethod.Name;
-            Type type1 = typeof(T);
+            string CallerName = CallerMethod.Module.Name + "." + CallerMethod.ReflectedType.Name + "." + CallerMethod.Name;
             return new InvalidEnumArgumentException(
-                "The enum '" + type1.FullName + "' of type '" + EnumVariableName + "' and value '" + EnumValue + "' is not recognized at '" + str2 + "'.");
+                "The enum '" + typeof(T).FullName + "' of type '" + EnumVariableName + "' and value '" + EnumValue + "' is not recognized at '" + CallerName + "'.");
         }
     }
 
