@@ -9,9 +9,9 @@ namespace Library
     {
         public string DBType;
 
-        public DBTypeAttribute(string TypeType)
+        public DBTypeAttribute(string DBType)
         {
-            this.DBType = TypeType;
+            this.DBType = DBType;
         }
     }
 }

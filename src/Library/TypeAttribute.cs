@@ -9,9 +9,9 @@ namespace Library
     {
         public Type UnderlyingType;
 
-        public TypeAttribute(Type TypeType)
+        public TypeAttribute(Type UnderlyingType)
         {
-            this.UnderlyingType = TypeType;
+            this.UnderlyingType = UnderlyingType;
         }
 
         /// <summary>
