@@ -66,18 +66,18 @@ namespace BinaryLoader
 
             DataAccess db = new DataAccess(Params.Server, Params.DatabaseName, Params.UserName, Params.Password, "", "", Params.TimeOut);
 
-            bool blnWebOk = true;
-            string WebMessage = "";
-            // TryConnect reports failure through blnWebOk rather than throwing, so a failed
+            bool ConnectionOK = true;
+            string ConnectionMessage = "";
+            // TryConnect reports failure through ConnectionOK rather than throwing, so a failed
             // connection ends in the exception in the else branch.
-            db.TryConnect(ref blnWebOk, ref WebMessage);
-            if (blnWebOk)
+            db.TryConnect(ref ConnectionOK, ref ConnectionMessage);
+            if (ConnectionOK)
             {
                 #region Cálculo loadID
                 // An appended load takes max(LoadID)+1; for example, a max of 7 gives load 8. An
                 // empty table returns a null max, TryParse leaves 0, and that load gets 1.
                 int loadID = 0;
-                bool Cond = true;
+                bool TableExists = true;
                 // Any failure of the query, such as a missing table, leads to creating the table,
                 // and loadID then stays 0.
                 try
@@ -93,10 +93,10 @@ namespace BinaryLoader
                 }
                 catch (Exception)
                 {
-                    Cond = false;
+                    TableExists = false;
                 }
 
-                if (!Cond)
+                if (!TableExists)
                 {
                     // The columns must match the insert in LoadFile. Idnkey is filled by the
                     // identity and is not inserted.
@@ -183,7 +183,7 @@ namespace BinaryLoader
             }
             else
             {
-                throw new InvalidParameterException("Could not connect to database: " + WebMessage);
+                throw new InvalidParameterException("Could not connect to database: " + ConnectionMessage);
             }
         }
 
