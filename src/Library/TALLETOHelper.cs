@@ -59,10 +59,10 @@ namespace Library
         {
             // GetOrdinal throws IndexOutOfRangeException when the column name is not in the result
             // set, so every reader helper fails the same way on a bad name.
-            int PLDOrd = myReader.GetOrdinal(fieldName);
-            if (!myReader.IsDBNull(PLDOrd))
+            int Ord = myReader.GetOrdinal(fieldName);
+            if (!myReader.IsDBNull(Ord))
             {
-                return myReader.GetDateTime(PLDOrd);
+                return myReader.GetDateTime(Ord);
 
             }
             return null;
@@ -75,10 +75,10 @@ namespace Library
         /// <returns></returns>
         public static DateTime GetReaderDateTime(SqlDataReader myReader, string fieldName)
         {
-            int PLDOrd = myReader.GetOrdinal(fieldName);
-            if (!myReader.IsDBNull(PLDOrd))
+            int Ord = myReader.GetOrdinal(fieldName);
+            if (!myReader.IsDBNull(Ord))
             {
-                return myReader.GetDateTime(PLDOrd);
+                return myReader.GetDateTime(Ord);
 
             }
             // DateTime.MinValue stands for DBNull here; the date formatting extensions turn
@@ -93,10 +93,10 @@ namespace Library
         /// <returns></returns>
         public static int? GetReaderIntNull(SqlDataReader myReader, string fieldName)
         {
-            int PLDOrd = myReader.GetOrdinal(fieldName);
-            if (!myReader.IsDBNull(PLDOrd))
+            int Ord = myReader.GetOrdinal(fieldName);
+            if (!myReader.IsDBNull(Ord))
             {
-                return myReader.GetInt32(PLDOrd);
+                return myReader.GetInt32(Ord);
 
             }
             return null;
@@ -109,9 +109,9 @@ namespace Library
         /// <returns></returns>
         public static int GetReaderInt(SqlDataReader myReader, string fieldName)
         {
-            int PLDOrd = myReader.GetOrdinal(fieldName);
+            int Ord = myReader.GetOrdinal(fieldName);
             // No DBNull check is made, so a null column throws instead of returning a default.
-            return myReader.GetInt32(PLDOrd);
+            return myReader.GetInt32(Ord);
 
         }
         /// <summary>
@@ -122,10 +122,10 @@ namespace Library
         /// <returns></returns>
         public static string GetReaderString(SqlDataReader myReader, string fieldName, string DefaultValue)
         {
-            int PLDOrd = myReader.GetOrdinal(fieldName);
-            if (!myReader.IsDBNull(PLDOrd))
+            int Ord = myReader.GetOrdinal(fieldName);
+            if (!myReader.IsDBNull(Ord))
             {
-                return myReader.GetString(PLDOrd);
+                return myReader.GetString(Ord);
 
             }
             return DefaultValue;
@@ -139,10 +139,10 @@ namespace Library
         /// <returns></returns>
         public static bool GetReaderBoolean(SqlDataReader myReader, string fieldName, bool DefaultValue)
         {
-            int PLDOrd = myReader.GetOrdinal(fieldName);
-            if (!myReader.IsDBNull(PLDOrd))
+            int Ord = myReader.GetOrdinal(fieldName);
+            if (!myReader.IsDBNull(Ord))
             {
-                return myReader.GetBoolean(PLDOrd);
+                return myReader.GetBoolean(Ord);
 
             }
             return DefaultValue;
@@ -156,10 +156,10 @@ namespace Library
         /// <returns></returns>
         public static bool? GetReaderBooleanNull(SqlDataReader myReader, string fieldName)
         {
-            int PLDOrd = myReader.GetOrdinal(fieldName);
-            if (!myReader.IsDBNull(PLDOrd))
+            int Ord = myReader.GetOrdinal(fieldName);
+            if (!myReader.IsDBNull(Ord))
             {
-                return myReader.GetBoolean(PLDOrd);
+                return myReader.GetBoolean(Ord);
 
             }
             return null;
@@ -173,10 +173,10 @@ namespace Library
         /// <returns></returns>
         public static double? GetReaderDoubleNull(SqlDataReader myReader, string fieldName)
         {
-            int PLDOrd = myReader.GetOrdinal(fieldName);
-            if (!myReader.IsDBNull(PLDOrd))
+            int Ord = myReader.GetOrdinal(fieldName);
+            if (!myReader.IsDBNull(Ord))
             {
-                return myReader.GetDouble(PLDOrd);
+                return myReader.GetDouble(Ord);
 
             }
             return null;
@@ -190,8 +190,8 @@ namespace Library
         public static double GetReaderDouble(SqlDataReader myReader, string fieldName)
         {
 
-            int PLDOrd = myReader.GetOrdinal(fieldName);
-            return myReader.GetDouble(PLDOrd);
+            int Ord = myReader.GetOrdinal(fieldName);
+            return myReader.GetDouble(Ord);
 
         }
         /// <summary>
@@ -202,12 +202,12 @@ namespace Library
         /// <returns></returns>
         public static Single? GetReaderSingleNull(SqlDataReader myReader, string fieldName)
         {
-            int PLDOrd = myReader.GetOrdinal(fieldName);
-            if (!myReader.IsDBNull(PLDOrd))
+            int Ord = myReader.GetOrdinal(fieldName);
+            if (!myReader.IsDBNull(Ord))
             {
                 // GetSqlSingle returns SqlSingle, and the explicit cast unwraps it to float; this
                 // branch only runs when the value is not null.
-                return (Single)myReader.GetSqlSingle(PLDOrd);
+                return (Single)myReader.GetSqlSingle(Ord);
 
             }
             return null;
@@ -221,10 +221,10 @@ namespace Library
         public static Single GetReaderSingle(SqlDataReader myReader, string fieldName)
         {
 
-            int PLDOrd = myReader.GetOrdinal(fieldName);
+            int Ord = myReader.GetOrdinal(fieldName);
             // Casting a null SqlSingle throws SqlNullValueException, so callers must be sure the
             // column is never null.
-            return (Single)myReader.GetSqlSingle(PLDOrd);
+            return (Single)myReader.GetSqlSingle(Ord);
 
         }
 
